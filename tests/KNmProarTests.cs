@@ -121,8 +121,9 @@ namespace Tests
         public void AS_GetProviderNames_And_AS_GetParams_DescribeTheTables()
         {
             using var client = WithTable(WithTable(server.Login(), "P_NOM1"), "P_NOM2");
-            Assert.Contains("P_NOM1", ((string)client.AS_GetProviderNames()).Split(','));
-            Assert.Contains("P_NOM2", ((string)client.AS_GetProviderNames()).Split(','));
+            var names = ((string)client.AS_GetProviderNames()).Split(',');
+            Assert.Contains("P_NOM1", names);
+            Assert.Contains("P_NOM2", names);
             Assert.Equal(new object[] { "ID", "NOMBRE" }, (object[])client.AS_GetParams("P_NOM1", ref owner));
         }
 

@@ -70,9 +70,9 @@ namespace AppServer
                 }
         }
 
-        static string FirstColumn(string provider)
+        static object[] Columns(string provider)
         {
-            return (string)((object[])Rows("PRAGMA table_info(" + provider + ")", null)[0])[1];
+            return Rows("PRAGMA table_info(" + provider + ")", null).Select(row => ((object[])row)[1]).ToArray();
         }
 
         void LoggedIn()
@@ -163,20 +163,20 @@ namespace AppServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             LoggedIn();
-            return Rows("PRAGMA table_info(" + ProviderName + ")", null).Select(row => ((object[])row)[1]).ToArray();
+            return Columns(ProviderName);
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             LoggedIn();
-            return Rows("SELECT * FROM " + ProviderName + " WHERE " + FirstColumn(ProviderName) + " = ?", new[] { Row })
+            return Rows("SELECT * FROM " + ProviderName + " WHERE " + Columns(ProviderName)[0] + " = ?", new[] { Row })
                 .FirstOrDefault();
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             LoggedIn();
-            return Rows("SELECT * FROM " + ProviderName + " WHERE " + FirstColumn(ProviderName)
+            return Rows("SELECT * FROM " + ProviderName + " WHERE " + Columns(ProviderName)[0]
                 + " IN (" + string.Join(",", Data.Select(v => "?")) + ")", Data);
         }
 
