@@ -227,11 +227,6 @@ namespace AppServer
         {
             return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
         }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
-        {
-            return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
-        }
     }
 
     // Mono sends a fault reply without RelatesTo, which the .NET client cannot match to its request.
