@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AfterTheServerRestarts_NonRetryingCallsFail_AndEjecutarSQLReconnectsAndLogsInAgain()
+        public void AfterTheServerRestarts_NonRetryingCallsFail_AndEjecutarSQLReconnectsAndLogsInAgain_OrFailsWhenItCannot()
         {
             using var client = server.Login("LUIS");
             server.Stop();
@@ -71,6 +71,10 @@ namespace Tests
             Assert.Equal(7L, ((object[])Sql(client, "SELECT ?", 7)[0])[0]);
             client.Generic(new object[0], out object data);
             Assert.Equal("LUIS", ((object[])data)[0]);
+            server.Stop();
+            var lost = Record.Exception(() => client.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
+            server.Start();
+            Assert.IsType<COMException>(lost);
         }
 
         [Fact]

@@ -38,6 +38,12 @@ namespace AppServer
                 operation.Behaviors.Add(new KnownObjectArray(operation));
             }
             host.Open();
+            // Mono's listener can lose a connection that comes while it closes its first session:
+            // one session of its own is opened and closed before the clients come.
+            var first = (IClientChannel)ChannelFactory<IAppServerService>.CreateChannel(new NetTcpBinding(SecurityMode.None), endpoint.Address);
+            first.Open();
+            first.Close();
+            Thread.Sleep(1000);
             Console.WriteLine("listening on " + endpoint.Address);
             Thread.Sleep(Timeout.Infinite);
         }

@@ -257,13 +257,13 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             {
                 p_data_out = 0;
                 p_txtError = e1c.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e1cte)
             {
                 p_data_out = 0;
                 p_txtError = e1cte.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception ex)
             {
