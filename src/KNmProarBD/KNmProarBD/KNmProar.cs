@@ -48,14 +48,14 @@ int MaxErrors, out int ErrorCount, ref object OwnerData)
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e1c)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object obj_return2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (obj_return2 == null) return DBNull.Value;
                 return obj_return2;
             }
-            catch (TimeoutException e1cte)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object obj_return2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -88,14 +88,14 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e1c)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object obj_ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params1, ref OwnerData);
                 Params = "";
                 return obj_ret;
             }
-            catch (TimeoutException e1cte)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object obj_ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params1, ref OwnerData);
@@ -123,7 +123,7 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             {
                 throw new COMException(ex.Message);
             }
-            catch(CommunicationException e1c)
+            catch(CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, Data1);
@@ -148,7 +148,7 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             {
                 throw new COMException(ex.Message);
             }
-            catch(CommunicationException e1c)
+            catch(CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -173,7 +173,7 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e1c)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -197,7 +197,7 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e1c)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -476,7 +476,7 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
 
                 return ret;
             }
-            catch (TimeoutException e1c)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object[] data_in = (object[])pDataIN;
