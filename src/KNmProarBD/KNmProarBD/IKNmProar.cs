@@ -7,7 +7,7 @@ namespace KNmProarBD
     [Guid("057DB78F-93DD-4066-9405-A9C2093C3B7B")]
     public interface IKNmProar
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string serverAddress, string serviceName);
       
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

@@ -17,7 +17,7 @@ namespace KNmProarBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA, g_valueB;
+        private string g_serverAddress, g_serviceName;
         
 
         #region Midas.IAppserver Members
@@ -28,7 +28,7 @@ namespace KNmProarBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -303,11 +303,11 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             }
         }//*Generic
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string serverAddress, string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            g_serverAddress = serverAddress;
+            g_serviceName = serviceName;
+            com = new ServiceWrapper<IAppServerService>(serverAddress, serviceName).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

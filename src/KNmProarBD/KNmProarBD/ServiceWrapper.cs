@@ -2,15 +2,15 @@ using System.ServiceModel;
 
 namespace KactusDiscovery
 {
-    // Opens the session channel of contract T to the app server: valueA is its host:port, valueB the service's name.
+    // Opens the session channel of contract T to the app server at net.tcp://serverAddress/serviceName.
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string serverAddress, string serviceName)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + serverAddress + "/" + serviceName));
             Channel = factory.CreateChannel();
         }
     }
