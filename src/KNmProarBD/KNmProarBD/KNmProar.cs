@@ -12,7 +12,7 @@ namespace KNmProarBD
     [ComVisible(true)]
     public class KNmProar :Midas.IAppServer, IKNmProar, IDisposable
     {
-        KNmProarBD.ServiceReference.IAppServerService com;
+        IAppServerService com;
         string Message="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private object g_data_in;
         private object g_data_out;
@@ -397,9 +397,7 @@ int Options, string CommandText, ref object /*Variant*/Params, ref object OwnerD
             {
                 object[] data_in = (object[])pDataIN;
 
-                int ret = com.GenerarRMT(data_in);
-
-                return ret;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException ex)
             {
