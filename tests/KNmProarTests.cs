@@ -5,7 +5,7 @@ using KNmProarBD;
 
 namespace Tests
 {
-    // Each job of KNmProar, called as a COM client calls it, against the stand-in app server.
+    // Each operation of KNmProar, called as a COM client calls it, against the stand-in app server.
     public class KNmProarTests : IClassFixture<AppServerFixture>
     {
         readonly AppServerFixture server;
